@@ -1,0 +1,403 @@
+using System;
+using System.Data;
+using System.Collections.Generic;
+using DataEntity;
+using System.Data.Common;
+using System.Data.SQLite;
+
+namespace DataAccess
+{
+    /// <summary>
+    /// SQLite version of SqlHandler, working on Data\Equipment_Manage.db under the working
+    /// directory. Errors come back as return codes.
+    /// </summary>
+    public class SqliteHandler
+    {
+        /// <summary>
+        /// This path uses "\Data\" with no leading dot, unlike the ".\Inventory.db" paths in this
+        /// file.
+        /// </summary>
+        public string connStr = @"Data Source=" + Environment.CurrentDirectory + @"\Data\Equipment_Manage.db" + ";Initial Catalog=sqlite;Integrated Security=True;Max Pool Size=10;Pooling=True";
+        /// <summary>
+        /// Shared by ExecuteNonQuery and GetData only. The other methods declare their own local
+        /// connection, which hides this field.
+        /// </summary>
+        private SQLiteConnection conn = null;
+
+        /// <summary>
+        /// Returns the affected row count, or -1 on error. If the SQLiteConnection constructor
+        /// throws, conn can still be null in finally, and the Close call there would then throw
+        /// NullReferenceException.
+        /// </summary>
+        public int ExecuteNonQuery(string sqlStr)
+        {
+            try
+            {
+                conn = new SQLiteConnection(connStr);
+                conn.Open();
+                DbCommand cmd = conn.CreateCommand();
+                cmd.CommandText = sqlStr;
+                cmd.CommandType = CommandType.Text;
+                return cmd.ExecuteNonQuery();
+            }
+            catch (System.Exception)
+            {
+                return -1;
+            }
+            finally
+            {
+                conn.Close();
+            }
+
+        }
+
+        /// <summary>
+        /// A null scalar throws on ToString and returns -1. An empty string returns 0, and a
+        /// non-integer returns -1.
+        /// </summary>
+        public int ExecuteScalar(string sqlStr)
+        {
+            using (DbConnection conn = new SQLiteConnection(connStr))
+            {
+                try
+                {
+                    conn.Open();
+                    DbCommand cmd = conn.CreateCommand();
+                    cmd.CommandText = sqlStr;
+                    cmd.CommandType = CommandType.Text;
+                    string str = cmd.ExecuteScalar().ToString();
+                    if (str != "" && str != null)
+                    {
+                        return int.Parse(str);
+                    }
+                    else
+                    {
+                        return 0;
+                    }
+                }
+                catch (System.Exception)
+                {
+
+                    return -1;
+                }
+                finally
+                {
+                    conn.Close();
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Returns null both on error and when the statement produces no result set.
+        /// </summary>
+        public DataTable ExecDataSet(string sqlStr)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection(connStr))
+            {
+                try
+                {
+                    conn.Open();
+                    SQLiteCommand cmd = conn.CreateCommand();
+                    cmd.CommandText = sqlStr;
+                    cmd.CommandType = CommandType.Text;
+                    SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
+                    DataSet ds = new DataSet();
+                    adapter.Fill(ds);
+                    return ds.Tables[0];
+                }
+                catch (System.Exception)
+                {
+                    return null;
+                }
+                finally
+                {
+                    conn.Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Like ExecDataSet, but it checks Tables.Count first, so a statement that returns nothing
+        /// gives null without relying on the exception.
+        /// </summary>
+        public DataTable GetData(string sqlStr)
+        {
+            try
+            {
+                conn = new SQLiteConnection(connStr);
+                conn.Open();
+                SQLiteCommand cmd = conn.CreateCommand();
+                cmd.CommandText = sqlStr;
+                cmd.CommandType = CommandType.Text;
+                SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
+                DataSet ds = new DataSet();
+                adapter.Fill(ds);
+                if (ds == null || ds.Tables.Count <= 0)
+                    return null;
+                return ds.Tables[0];
+            }
+            catch (System.Exception)
+            {
+                return null;
+            }
+            finally
+            {
+                conn.Close();
+            }
+        }
+
+        /// <summary>
+        /// Deletes six tables in one transaction. It returns -1 on success and 0 on failure,
+        /// matching the Access version's codes. Unlike that version, it also clears Borrow and
+        /// eqReturn.
+        /// </summary>
+        public int InitTransaction()
+        {
+            using (SQLiteConnection conn = new SQLiteConnection(connStr))
+            {
+                conn.Open();
+                SQLiteTransaction sqlTransation = conn.BeginTransaction();
+                // Every delete runs on this transaction-bound command, so a failure at any point
+                // rolls back all the earlier deletes.
+                DbCommand cmd = new SQLiteCommand(String.Empty, conn, sqlTransation);
+                try
+                {
+                    cmd.CommandText = "delete from Repare;";       //维修表
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "delete from Clear;";     //报废单
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "delete from Return;";    //归还单                  
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "delete from Equipment;";   //工具表
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "delete from Borrow;";       //借出单
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "delete from eqReturn;";    //归还单                  
+                    cmd.ExecuteNonQuery();
+                    sqlTransation.Commit();
+                    return -1;
+                }
+                catch
+                {
+                    try
+                    {
+                        sqlTransation.Rollback();
+                        return 0;
+                    }
+                    catch
+                    {
+                        return 0;
+                    }
+                }
+                finally
+                {
+                    conn.Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// SQLite binds named parameters by name, so the order of the array does not matter here.
+        /// Open is outside the try, so a failure to open throws instead of returning 0.
+        /// </summary>
+        public int ExecuteSQL(string sql, params SQLiteParameter[] commandParameters)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection(connStr))
+            {
+                conn.Open();
+                try
+                {
+                    SQLiteCommand cmd = conn.CreateCommand();
+                    cmd.CommandText = sql;
+                    cmd.CommandType = CommandType.Text;
+                    for (int i = 0; i < commandParameters.Length; i++)
+                    {
+                        cmd.Parameters.Add(commandParameters[i]);
+                    }
+                    int r = cmd.ExecuteNonQuery();
+                    return r;
+                }
+                catch (Exception)
+                {
+                    return 0;
+                }
+                finally
+                {
+                    conn.Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fill skips `start` rows and keeps `max` rows on the client. For example, start=0 and
+        /// max=50 gives the first 50 rows. Returns null on error.
+        /// </summary>
+        public DataTable GetDataTable_Page(string cmdText, int start, int max)
+        {
+            SQLiteDataAdapter da = new SQLiteDataAdapter();
+            using (SQLiteConnection _conn = new SQLiteConnection(connStr))
+            {
+                SQLiteCommand cmd = _conn.CreateCommand();
+                cmd.CommandText = cmdText;
+                cmd.Connection = _conn;
+                da.SelectCommand = cmd;
+                DataSet ds = new DataSet();
+                try
+                {
+                    da.Fill(ds, start, max, "data");
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+                return ds.Tables["data"];
+            }
+        }
+        /// <summary>
+        /// This connection goes to Equipment_Manage.db, but CreateSQLite builds Inventory.db. So
+        /// the Inventory table being inserted into has to already exist in Equipment_Manage.db, or
+        /// the call returns -1.
+        /// </summary>
+        public int ExecInsertSQLite(string sql, List<InventoryInfo> inv)
+        {
+            CreateSQLite();
+            int n = 0;
+            using (SQLiteConnection conn = new SQLiteConnection(connStr))
+            {
+                try
+                {
+                    SQLiteCommand cmd = conn.CreateCommand();
+                    cmd.CommandText = sql;
+                    conn.Open();
+                    SQLiteTransaction sqltransation = conn.BeginTransaction();
+                    using (cmd)
+                    {
+                        // The parameters are re-added on every item, so the collection grows. The
+                        // returned n is the result of the last insert only, so an empty list gives
+                        // 0.
+                        foreach (var k in inv)
+                        {
+                            cmd.Parameters.AddWithValue("@eqNo", k.eqNo);
+                            cmd.Parameters.AddWithValue("@eqName", k.eqName);
+                            cmd.Parameters.AddWithValue("@Depart", k.Department);
+                            cmd.Parameters.AddWithValue("@status", k.status);
+                            cmd.Parameters.AddWithValue("@Count", k.Count);
+                            n = cmd.ExecuteNonQuery();
+                        }
+                        sqltransation.Commit();
+                    }
+                    return n;
+                }
+                catch (Exception)
+                {
+                    return -1;
+                }
+                finally
+                {
+                    conn.Close();
+                }
+            }
+        }
+        /// <summary>
+        /// Recreates the Inventory.db file empty, with the Inventory table. Closing in finally
+        /// releases the file even when the CREATE TABLE fails.
+        /// </summary>
+        public void CreateSQLite()
+        {
+            SQLiteConnection sqliteConn = null;
+            try
+            {
+                string str_path = Environment.CurrentDirectory + @".\Inventory.db";
+                SQLiteConnection.CreateFile(str_path);
+                sqliteConn = new SQLiteConnection();
+                SQLiteConnectionStringBuilder sqliteConndStr = new SQLiteConnectionStringBuilder();
+                sqliteConndStr.DataSource = str_path;
+                sqliteConn.ConnectionString = sqliteConndStr.ToString();
+                sqliteConn.Open();
+
+                SQLiteCommand sqliteCmd = new SQLiteCommand();
+                sqliteCmd.Connection = sqliteConn;
+                string sqlstr = "CREATE TABLE Inventory(id integer primary key,eqNo text,eqName text,Depart text,status text,Count integer);";
+                sqliteCmd.CommandText = sqlstr;
+                sqliteCmd.ExecuteNonQuery();
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("ex=" + ex.Message);
+            }
+            finally
+            {
+                if (sqliteConn != null)
+                    sqliteConn.Close();
+            }
+        }
+        /// <summary>
+        /// Grants the default menu ids, each once, in one transaction. Returns 0 on success and -3
+        /// on failure.
+        /// </summary>
+        public int Powertransaction(string logionname)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection(connStr))
+            {
+                conn.Open();
+                SQLiteTransaction sqlTransation = conn.BeginTransaction();
+                SQLiteCommand cmd = new SQLiteCommand(String.Empty, conn, sqlTransation);
+                try
+                {
+                    // The single named parameter is reused by every insert below. A null login is
+                    // stored as an empty string.
+                    cmd.Parameters.AddWithValue("@UserLoginName", logionname ?? string.Empty);
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,2)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,5)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,6)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,8)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,11)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,12)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,13)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,14)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,15)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,16)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,21)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,26)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,27)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,29)";
+                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,30)";
+                    cmd.ExecuteNonQuery();
+                    sqlTransation.Commit();
+                    return 0;
+                }
+                catch
+                {
+                    try
+                    {
+                        sqlTransation.Rollback();
+                        return -3;
+                    }
+                    catch
+                    {
+                        return -3;
+                    }
+                }
+                finally
+                {
+                    conn.Close();
+                }
+            }
+        }
+    }
+}
