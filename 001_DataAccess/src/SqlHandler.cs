@@ -76,10 +76,10 @@ namespace DataAccess
         }
         public int ExecuteRestore(string sql)
         {
-            // This permanently rewrites sqlconn for this instance, so later calls on the same
-            // object go to master.mdb instead of Equipment_Manage.mdb.
-            sqlconn = @"provider=Microsoft.ACE.OLEDB.12.0;Data Source=D;data source=|DataDirectory|master.mdb";
-            OleDbConnection conn = new OleDbConnection(sqlconn);
+            // The master connection stays local, so later calls on this object still go to
+            // Equipment_Manage.mdb.
+            string masterconn = @"provider=Microsoft.ACE.OLEDB.12.0;Data Source=D;data source=|DataDirectory|master.mdb";
+            OleDbConnection conn = new OleDbConnection(masterconn);
             try
             {
           
@@ -209,11 +209,6 @@ namespace DataAccess
                     // OLE DB uses positional ? markers. This one parameter fills the single ? in
                     // every statement below. A null name is stored as an empty string.
                     _cmd.Parameters.AddWithValue("@UserLoginName", logionname ?? string.Empty);
-                    // menu_id 2 is inserted twice, by this line and the next one, so the login
-                    // gets a duplicate row unless the table rejects it. If it does, the whole
-                    // grant rolls back.
-                    _cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(?,2)";
-                    _cmd.ExecuteNonQuery();
                     _cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(?,2)";
                     _cmd.ExecuteNonQuery();
                     _cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(?,5)";

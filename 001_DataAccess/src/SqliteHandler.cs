@@ -14,8 +14,7 @@ namespace DataAccess
     public class SqliteHandler
     {
         /// <summary>
-        /// This path uses "\Data\" with no leading dot, unlike the ".\Inventory.db" paths in this
-        /// file.
+        /// The PC database, Data\Equipment_Manage.db under the working directory.
         /// </summary>
         public string connStr = @"Data Source=" + Environment.CurrentDirectory + @"\Data\Equipment_Manage.db" + ";Initial Catalog=sqlite;Integrated Security=True;Max Pool Size=10;Pooling=True";
         /// <summary>
@@ -308,7 +307,7 @@ namespace DataAccess
             SQLiteConnection sqliteConn = null;
             try
             {
-                string str_path = Environment.CurrentDirectory + @".\Inventory.db";
+                string str_path = Environment.CurrentDirectory + @"\Inventory.db";
                 SQLiteConnection.CreateFile(str_path);
                 sqliteConn = new SQLiteConnection();
                 SQLiteConnectionStringBuilder sqliteConndStr = new SQLiteConnectionStringBuilder();

@@ -16,10 +16,10 @@ namespace DataAccess
     public sealed class SqliteHandlerToPDA
     {
         /// <summary>
-        /// The path is the working directory followed by ".\Inventory.db". CreateSQLite builds its
+        /// The path is Inventory.db in the working directory. CreateSQLite builds its
         /// path the same way, so this connection and the file it creates point at the same place.
         /// </summary>
-        public string connStr = @"Data Source=" + Environment.CurrentDirectory + @".\Inventory.db" + ";Initial Catalog=sqlite;Integrated Security=True;Max Pool Size=10";
+        public string connStr = @"Data Source=" + Environment.CurrentDirectory + @"\Inventory.db" + ";Initial Catalog=sqlite;Integrated Security=True;Max Pool Size=10";
         /// <summary>
         /// Returns the number of affected rows, or -1 if anything fails, including a failure to
         /// open the file.
@@ -171,7 +171,7 @@ namespace DataAccess
         {
 			try
 			{
-                string str_path = Environment.CurrentDirectory + @".\Inventory.db";
+                string str_path = Environment.CurrentDirectory + @"\Inventory.db";
                 // CreateFile makes a new zero-length file, which wipes any earlier contents, so
                 // each export starts from an empty table.
                 SQLiteConnection.CreateFile(str_path);

@@ -268,12 +268,9 @@ namespace Equipment_Manager
                     DataBusiness.InventoryMgr.UpdateOneInventoryDetail(recNumber, eqno, count);
 
                 }
-
-                // tag only drops to 0 when GetSqlite returns a table. If it returns null, the
-                // timer never closes the form.
-                tag = 0;//等待发送完成了
             }
-            
+            tag = 0;//等待发送完成了
+
         }
 
         private bool InitDevice(int nTimeout)
