@@ -3,6 +3,7 @@
 set -e
 cd "$(dirname "$0")"
 if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v gcc >/dev/null; then
+    export DEBIAN_FRONTEND=noninteractive
     apt-get update && apt-get install -y mono-devel xvfb xauth gcc fonts-wqy-microhei
 fi
 dotnet build tests/Tests.csproj -c Release
