@@ -7,7 +7,8 @@
  * $RAPI_DEVICE/FlashDisk/Application Data/devicedemo/Inventory.db. When the variable is unset or
  * the folder does not exist, the device is not connected. Only the calls that the dialogs make
  * are here, with the signatures that they declare; a handle is a file descriptor, -1 is the
- * invalid handle.
+ * invalid handle. A session runs from CeRapiInit to CeRapiUninit; CeRapiInit within a session
+ * fails with CERAPI_E_ALREADYINITIALIZED.
  */
 #include <fcntl.h>
 #include <iconv.h>
@@ -22,6 +23,7 @@
 #define CREATE_NEW 1
 #define OPEN_EXISTING 3
 #define E_FAIL ((int)0x80004005)
+#define CERAPI_E_ALREADYINITIALIZED ((int)0x80041001)
 #define INVALID_HANDLE ((intptr_t)-1)
 
 /* The device's folder, or NULL when no device is connected. */
@@ -59,13 +61,24 @@ static int host_path(const uint16_t *name, char *out, size_t size)
     return 1;
 }
 
+/* Whether a session is open. */
+static int initialized;
+
 int CeRapiInit(void)
 {
-    return device_root() != NULL ? 0 : E_FAIL;
+    if (device_root() == NULL)
+        return E_FAIL;
+    if (initialized)
+        return CERAPI_E_ALREADYINITIALIZED;
+    initialized = 1;
+    return 0;
 }
 
 unsigned int CeRapiUninit(void)
 {
+    if (!initialized)
+        return E_FAIL;
+    initialized = 0;
     return 0;
 }
 

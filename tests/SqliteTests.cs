@@ -23,8 +23,9 @@ namespace Tests
                 new InventoryInfo { eqNo = "E2", eqName = "钳子", Department = "D2", status = "借出", Count = 5 },
             };
             Assert.Equal(1, pda.ExecInsertSQLite(InsertInventory, items));
-            // A second export starts from an empty file.
+            // A second export starts from an empty file, also under the other name.
             Assert.Equal(1, pda.ExecInsertSQLite(InsertInventory, items));
+            Assert.Equal(1, new SqliteHandler().ExecInsertSQLite(InsertInventory, items));
 
             Assert.True(File.Exists(Path.Combine(Dir, "Inventory.db")));
             DataTable dt = pda.ExecDataSet("select eqNo,eqName,Depart,status,Count from Inventory order by eqNo");
@@ -43,7 +44,7 @@ namespace Tests
             Assert.Equal(-1, pda.ExecInsertSQLite("insert into Inventory(eqNo) values(@eqNo); insert into Nothing values(1)", items));
             Assert.Equal(0, pda.ExecuteScalar("select count(*) from Inventory"));
             Assert.Equal(-1, pda.ExecuteSql("delete from Nothing"));
-            Assert.Equal(-1, pda.ExecuteScalar("select eqNo from Inventory"));
+            Assert.Equal(-1, pda.ExecuteScalar("select eqNo from Nothing"));
             Assert.Null(pda.ExecDataSet("select * from Nothing"));
         }
 
@@ -65,7 +66,7 @@ namespace Tests
         {
             SqliteHandler db = new SqliteHandler();
             Assert.Equal(-1, db.ExecuteNonQuery("insert into Nothing values(1)"));
-            Assert.Equal(-1, db.ExecuteScalar("select eqNo from Equipment"));
+            Assert.Equal(-1, db.ExecuteScalar("select eqNo from Nothing"));
             Assert.Equal(0, db.ExecuteScalar("select ''"));
             Assert.Null(db.ExecDataSet("select * from Nothing"));
             Assert.Null(db.GetData("delete from Equipment"));

@@ -51,8 +51,7 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// A null scalar throws on ToString and returns -1. An empty string returns 0, and a
-        /// non-integer returns -1.
+        /// No row, a null scalar or an empty string returns 0, and a non-integer returns -1.
         /// </summary>
         public int ExecuteScalar(string sqlStr)
         {
@@ -64,7 +63,7 @@ namespace DataAccess
                     DbCommand cmd = conn.CreateCommand();
                     cmd.CommandText = sqlStr;
                     cmd.CommandType = CommandType.Text;
-                    string str = cmd.ExecuteScalar().ToString();
+                    string str = Convert.ToString(cmd.ExecuteScalar());
                     if (str != "" && str != null)
                     {
                         return int.Parse(str);
@@ -254,15 +253,14 @@ namespace DataAccess
             }
         }
         /// <summary>
-        /// This connection goes to Equipment_Manage.db, but CreateSQLite builds Inventory.db. So
-        /// the Inventory table being inserted into has to already exist in Equipment_Manage.db, or
-        /// the call returns -1.
+        /// Recreates Inventory.db with CreateSQLite and inserts the items into it in one
+        /// transaction. Returns the result of the last insert, or -1 on error.
         /// </summary>
         public int ExecInsertSQLite(string sql, List<InventoryInfo> inv)
         {
             CreateSQLite();
             int n = 0;
-            using (SQLiteConnection conn = new SQLiteConnection(connStr))
+            using (SQLiteConnection conn = new SQLiteConnection(@"Data Source=" + Environment.CurrentDirectory + @"\Inventory.db"))
             {
                 try
                 {

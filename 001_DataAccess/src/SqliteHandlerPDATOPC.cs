@@ -43,8 +43,8 @@ namespace DataAccess
             }
         }
         /// <summary>
-        /// Returns the first cell as an int and 0 for an empty string. It returns -1 on error, on a
-        /// null result, or on a value that is not an integer.
+        /// Returns the first cell as an int, and 0 for no row, a null result or an empty string. It
+        /// returns -1 on error or on a value that is not an integer.
         /// </summary>
         public int ExecuteScalar(string sqlStr)
         {
@@ -56,7 +56,7 @@ namespace DataAccess
                     DbCommand cmd = conn.CreateCommand();
                     cmd.CommandText = sqlStr;
                     cmd.CommandType = CommandType.Text;
-                    string str = cmd.ExecuteScalar().ToString();
+                    string str = Convert.ToString(cmd.ExecuteScalar());
                     if (str != "" && str != null)
                     {
                         return int.Parse(str);

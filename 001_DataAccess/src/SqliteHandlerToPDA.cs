@@ -47,9 +47,8 @@ namespace DataAccess
             }
         }
         /// <summary>
-        /// Reads the first column of the first row as an int. Returns 0 for an empty string and -1
-        /// on any error. A null result throws on ToString and therefore also comes back as -1, as
-        /// does a value that is not an integer.
+        /// Reads the first column of the first row as an int. Returns 0 for no row, a null result
+        /// or an empty string, and -1 on any error or a value that is not an integer.
         /// </summary>
         public int ExecuteScalar(string sqlStr)
         {
@@ -61,7 +60,7 @@ namespace DataAccess
                     DbCommand cmd = conn.CreateCommand();
                     cmd.CommandText = sqlStr;
                     cmd.CommandType = CommandType.Text;
-                    string str = cmd.ExecuteScalar().ToString();
+                    string str = Convert.ToString(cmd.ExecuteScalar());
                     if (str != "" && str != null)
                     {
                         return int.Parse(str);

@@ -43,11 +43,11 @@ namespace Equipment_Manager
             public IntPtr hrRapiInit;
         }
 
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         public struct CE_FIND_DATA
         {
             public int dwFileAttributes;
             public System.Runtime.InteropServices.FILETIME ftCreationTime;
-            public int ftCreationTime2;
             public System.Runtime.InteropServices.FILETIME ftLastAccessTime;
             public System.Runtime.InteropServices.FILETIME ftLastWriteTime;
             public int nFileSizeHigh;
@@ -161,6 +161,8 @@ namespace Equipment_Manager
 
                 string RemoteFile = "\\FlashDisk\\Application Data\\devicedemo\\Equipment_Manage.db";
 
+                // CopyFileToPDA opens its own RAPI session, so this one ends here.
+                CeRapiUninit();
                 if (CopyFileToPDA(LocalFile, RemoteFile))
                     untCommon.InfoMsg("数据同步成功。");
                 else
@@ -184,6 +186,12 @@ namespace Equipment_Manager
                 // "1" means the file was copied, "-1" means the remote file could not be opened,
                 // and "0" means no connection or a copy error. The catch below also sets "0".
                 result = CopyFileToPC(RemoteFile, LocalFile);
+                // Without a fresh copy there is nothing to import, and the local file stays.
+                if (result != "1")
+                {
+                    tag = 0;
+                    return;
+                }
 
                 //获得PDA电脑中临时缓存的借用/归还信息
                 DataTable dtBorrow = DataBusiness.UploadMgr.GetTempBorrow();
@@ -295,13 +303,15 @@ namespace Equipment_Manager
                 // The handle is compared as an int against -1, the invalid-handle value.
                 if ((int)remotefilepe == INVALID_HANDLE_VALUE)
                 {
+                    CeRapiUninit();
                     return "-1";
                 }
                 else
                 {
+                    FileStream localFile = null;
                     try
                     {
-                        FileStream localFile = new FileStream(LocalFileName, FileMode.Create);
+                        localFile = new FileStream(LocalFileName, FileMode.Create);
                         int fileLength = CeGetFileSize((int)remotefilepe, 0);
 
                         byte[] readbuffer = new byte[400096];
@@ -321,8 +331,14 @@ namespace Equipment_Manager
                     }
                     catch (Exception)
                     {
-
+                        CeCloseHandle(remotefilepe);
+                        if (localFile != null)
+                            localFile.Close();
                         return "0";
+                    }
+                    finally
+                    {
+                        CeRapiUninit();
                     }
                 }
             }
@@ -420,6 +436,7 @@ namespace Equipment_Manager
                 }
                 catch (Exception)
                 {
+                    CeRapiUninit();
                     return false;
                 }
                 return false;

@@ -246,28 +246,35 @@ namespace Equipment_Manager
             RemoteFileName = "\\FlashDisk\\Application Data\\devicedemo\\Inventory.db";
 
             // The copy finishes on this thread before any counts are read back, so the rows below
-            // are read only after the device file has been written to the PC.
+            // are read only after the device file has been written to the PC, and only when it was.
             result = CopyFileToPC(RemoteFileName, LocalFileName);
 
 
 
-            System.Data.DataTable dtSqlite = DataBusiness.InventoryMgr.GetSqlite();
-
-            if (dtSqlite != null)
+            try
             {
-                string eqno = "";
-                string count = "";
-            
-                for (int i = 0; i < dtSqlite.Rows.Count; i++)
+                System.Data.DataTable dtSqlite = result == "1" ? DataBusiness.InventoryMgr.GetSqlite() : null;
+
+                if (dtSqlite != null)
                 {
-                    eqno = dtSqlite.Rows[i]["eqNo"].ToString();
-                    count = dtSqlite.Rows[i]["Count"].ToString();
+                    string eqno = "";
+                    string count = "";
+                
+                    for (int i = 0; i < dtSqlite.Rows.Count; i++)
+                    {
+                        eqno = dtSqlite.Rows[i]["eqNo"].ToString();
+                        count = dtSqlite.Rows[i]["Count"].ToString();
 
-                    // Each counted item is written into the record named by recNumber, which must
-                    // be set before the form is shown.
-                    DataBusiness.InventoryMgr.UpdateOneInventoryDetail(recNumber, eqno, count);
+                        // Each counted item is written into the record named by recNumber, which must
+                        // be set before the form is shown.
+                        DataBusiness.InventoryMgr.UpdateOneInventoryDetail(recNumber, eqno, count);
 
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                result = "0";
             }
             tag = 0;//等待发送完成了
 
@@ -320,12 +327,16 @@ namespace Equipment_Manager
                 // CREATE_OPEN has the value 3, so a missing remote file fails here instead of
                 // being created, and the method returns "-1" without touching the local file.
                 if ((int)RemoteFileHandle == INVALID_HANDLE_VALUE)
+                {
+                    CeRapiUninit();
                     return "-1";
+                }
+                System.IO.FileStream Fs = null;
                 try
                 {
                     // FileMode.Create truncates any existing local copy, so a partial earlier copy
                     // is overwritten, not appended to.
-                    System.IO.FileStream Fs = new System.IO.FileStream(LocalFileName, System.IO.FileMode.Create);
+                    Fs = new System.IO.FileStream(LocalFileName, System.IO.FileMode.Create);
                     int FileSize = CeGetFileSize((int)RemoteFileHandle, 0);
                     byte[] FileBuffer = new byte[400096];
                     int ByteRead = 400096;
@@ -346,7 +357,14 @@ namespace Equipment_Manager
                 {
                     // An exception returns "0", the same code as a failed CeRapiInit, so callers
                     // cannot tell these two cases apart.
+                    CeCloseHandle(RemoteFileHandle);
+                    if (Fs != null)
+                        Fs.Close();
                     return "0";
+                }
+                finally
+                {
+                    CeRapiUninit();
                 }
             }
             else
