@@ -260,7 +260,7 @@ namespace DataAccess
         {
             CreateSQLite();
             int n = 0;
-            using (SQLiteConnection conn = new SQLiteConnection(@"Data Source=" + Environment.CurrentDirectory + @"\Inventory.db"))
+            using (SQLiteConnection conn = new SQLiteConnection(new SqliteHandlerToPDA().connStr))
             {
                 try
                 {
