@@ -88,7 +88,7 @@ namespace Equipment_Manager
         public static extern int CeFindFirstFile(string lpFileName, ref CE_FIND_DATA lpFindFileData);
         
         [DllImport("rapi.dll", CharSet = CharSet.Unicode)]
-        internal static extern int CeReadFile(int hFile, byte[] lpBuffer, int lpOverlapped, out int laji, int gouride);
+        internal static extern int CeReadFile(int hFile, byte[] lpBuffer, int nNumberOfBytesToRead, out int lpNumberOfBytesRead, int lpOverlapped);
 
         [DllImport("rapi.dll", CharSet = CharSet.Unicode)]
         internal static extern int CeGetFileSize(int hFile, int lpOverlapped);

@@ -56,7 +56,7 @@ namespace Equipment_Manager
         public static extern int CeFindFirstFile(string lpFileName, ref CE_FIND_DATA lpFindFileData);
 
         [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] // Calls CeReadFile
-        internal static extern int CeReadFile(int hFile, byte[] lpBuffer, int lpOverlapped, out int laji, int gouride);//读文件
+        internal static extern int CeReadFile(int hFile, byte[] lpBuffer, int nNumberOfBytesToRead, out int lpNumberOfBytesRead, int lpOverlapped);//读文件
 
         [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] // Calls CeGetFileSize
         internal static extern int CeGetFileSize(int hFile, int lpOverlapped);//获取文件大小
