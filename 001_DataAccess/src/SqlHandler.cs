@@ -197,7 +197,7 @@ namespace DataAccess
         /// Grants the login its default menu_id rows inside one transaction. Returns 0 on success,
         /// or -3 after a rollback attempt.
         /// </summary>
-        public int Powertransaction(String logionname)
+        public int Powertransaction(String loginName)
         {
             using (_conn = new OleDbConnection(sqlconn))
             {
@@ -208,7 +208,7 @@ namespace DataAccess
                 {
                     // OLE DB uses positional ? markers. This one parameter fills the single ? in
                     // every statement below. A null name is stored as an empty string.
-                    _cmd.Parameters.AddWithValue("@UserLoginName", logionname ?? string.Empty);
+                    _cmd.Parameters.AddWithValue("@UserLoginName", loginName ?? string.Empty);
                     _cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(?,2)";
                     _cmd.ExecuteNonQuery();
                     _cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(?,5)";

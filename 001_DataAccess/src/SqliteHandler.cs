@@ -155,10 +155,10 @@ namespace DataAccess
             using (SQLiteConnection conn = new SQLiteConnection(connStr))
             {
                 conn.Open();
-                SQLiteTransaction sqlTransation = conn.BeginTransaction();
+                SQLiteTransaction sqlTransaction = conn.BeginTransaction();
                 // Every delete runs on this transaction-bound command, so a failure at any point
                 // rolls back all the earlier deletes.
-                DbCommand cmd = new SQLiteCommand(String.Empty, conn, sqlTransation);
+                DbCommand cmd = new SQLiteCommand(String.Empty, conn, sqlTransaction);
                 try
                 {
                     cmd.CommandText = "delete from Repare;";       //维修表
@@ -173,14 +173,14 @@ namespace DataAccess
                     cmd.ExecuteNonQuery();
                     cmd.CommandText = "delete from eqReturn;";    //归还单                  
                     cmd.ExecuteNonQuery();
-                    sqlTransation.Commit();
+                    sqlTransaction.Commit();
                     return -1;
                 }
                 catch
                 {
                     try
                     {
-                        sqlTransation.Rollback();
+                        sqlTransaction.Rollback();
                         return 0;
                     }
                     catch
@@ -267,7 +267,7 @@ namespace DataAccess
                     SQLiteCommand cmd = conn.CreateCommand();
                     cmd.CommandText = sql;
                     conn.Open();
-                    SQLiteTransaction sqltransation = conn.BeginTransaction();
+                    SQLiteTransaction sqlTransaction = conn.BeginTransaction();
                     using (cmd)
                     {
                         // The parameters are re-added on every item, so the collection grows. The
@@ -282,7 +282,7 @@ namespace DataAccess
                             cmd.Parameters.AddWithValue("@Count", k.Count);
                             n = cmd.ExecuteNonQuery();
                         }
-                        sqltransation.Commit();
+                        sqlTransaction.Commit();
                     }
                     return n;
                 }
@@ -308,9 +308,9 @@ namespace DataAccess
                 string str_path = Environment.CurrentDirectory + @"\Inventory.db";
                 SQLiteConnection.CreateFile(str_path);
                 sqliteConn = new SQLiteConnection();
-                SQLiteConnectionStringBuilder sqliteConndStr = new SQLiteConnectionStringBuilder();
-                sqliteConndStr.DataSource = str_path;
-                sqliteConn.ConnectionString = sqliteConndStr.ToString();
+                SQLiteConnectionStringBuilder sqliteConnStr = new SQLiteConnectionStringBuilder();
+                sqliteConnStr.DataSource = str_path;
+                sqliteConn.ConnectionString = sqliteConnStr.ToString();
                 sqliteConn.Open();
 
                 SQLiteCommand sqliteCmd = new SQLiteCommand();
@@ -333,18 +333,18 @@ namespace DataAccess
         /// Grants the default menu ids, each once, in one transaction. Returns 0 on success and -3
         /// on failure.
         /// </summary>
-        public int Powertransaction(string logionname)
+        public int Powertransaction(string loginName)
         {
             using (SQLiteConnection conn = new SQLiteConnection(connStr))
             {
                 conn.Open();
-                SQLiteTransaction sqlTransation = conn.BeginTransaction();
-                SQLiteCommand cmd = new SQLiteCommand(String.Empty, conn, sqlTransation);
+                SQLiteTransaction sqlTransaction = conn.BeginTransaction();
+                SQLiteCommand cmd = new SQLiteCommand(String.Empty, conn, sqlTransaction);
                 try
                 {
                     // The single named parameter is reused by every insert below. A null login is
                     // stored as an empty string.
-                    cmd.Parameters.AddWithValue("@UserLoginName", logionname ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@UserLoginName", loginName ?? string.Empty);
                     cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,2)";
                     cmd.ExecuteNonQuery();
                     cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,5)";
@@ -375,14 +375,14 @@ namespace DataAccess
                     cmd.ExecuteNonQuery();
                     cmd.CommandText = "insert into Power(UserLoginName,menu_id) values(@UserLoginName,30)";
                     cmd.ExecuteNonQuery();
-                    sqlTransation.Commit();
+                    sqlTransaction.Commit();
                     return 0;
                 }
                 catch
                 {
                     try
                     {
-                        sqlTransation.Rollback();
+                        sqlTransaction.Rollback();
                         return -3;
                     }
                     catch

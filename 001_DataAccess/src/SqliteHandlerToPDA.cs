@@ -134,7 +134,7 @@ namespace DataAccess
                     // Committing once at the end keeps the batch all-or-nothing: an exception
                     // skips Commit and the uncommitted rows are discarded when the connection
                     // closes.
-                    SQLiteTransaction sqltransation = conn.BeginTransaction();
+                    SQLiteTransaction sqlTransaction = conn.BeginTransaction();
                     using (cmd)
                     {
                         foreach (var k in inv)
@@ -148,7 +148,7 @@ namespace DataAccess
                             cmd.Parameters.AddWithValue("@Count", k.Count);
                             n = cmd.ExecuteNonQuery();
                         }
-                        sqltransation.Commit();
+                        sqlTransaction.Commit();
                     }
                     return n;
                 }
@@ -175,9 +175,9 @@ namespace DataAccess
                 // each export starts from an empty table.
                 SQLiteConnection.CreateFile(str_path);
 				SQLiteConnection sqliteConn = new SQLiteConnection();
-				SQLiteConnectionStringBuilder sqliteConndStr = new SQLiteConnectionStringBuilder();
-				sqliteConndStr.DataSource = str_path;
-				sqliteConn.ConnectionString = sqliteConndStr.ToString();
+				SQLiteConnectionStringBuilder sqliteConnStr = new SQLiteConnectionStringBuilder();
+				sqliteConnStr.DataSource = str_path;
+				sqliteConn.ConnectionString = sqliteConnStr.ToString();
 				sqliteConn.Open();
 
 				SQLiteCommand sqliteCmd = new SQLiteCommand();

@@ -297,11 +297,11 @@ namespace Equipment_Manager
         {
             if (CeRapiInit() == 0)
             {
-                IntPtr remotefilepe = IntPtr.Zero;
+                IntPtr remoteFileHandle = IntPtr.Zero;
                 
-                remotefilepe = CeCreateFile(RemoteFileName, GENERIC_READ, 0, 0, CREATE_OPEN, FILE_ATTRIBUTE_NORMAL, 0);
+                remoteFileHandle = CeCreateFile(RemoteFileName, GENERIC_READ, 0, 0, CREATE_OPEN, FILE_ATTRIBUTE_NORMAL, 0);
                 // The handle is compared as an int against -1, the invalid-handle value.
-                if ((int)remotefilepe == INVALID_HANDLE_VALUE)
+                if ((int)remoteFileHandle == INVALID_HANDLE_VALUE)
                 {
                     CeRapiUninit();
                     return "-1";
@@ -312,7 +312,7 @@ namespace Equipment_Manager
                     try
                     {
                         localFile = new FileStream(LocalFileName, FileMode.Create);
-                        int fileLength = CeGetFileSize((int)remotefilepe, 0);
+                        int fileLength = CeGetFileSize((int)remoteFileHandle, 0);
 
                         byte[] readbuffer = new byte[400096];
                         // Starting this at the buffer size makes the loop body run at least once.
@@ -322,16 +322,16 @@ namespace Equipment_Manager
                         // then 199808 bytes, and the loop stops there.
                         while (fileLengthreaded == 400096)
                         {
-                            CeReadFile((int)remotefilepe, readbuffer, 400096, out fileLengthreaded, 0);
+                            CeReadFile((int)remoteFileHandle, readbuffer, 400096, out fileLengthreaded, 0);
                             localFile.Write(readbuffer, 0, fileLengthreaded);
                         }
-                        CeCloseHandle(remotefilepe);
+                        CeCloseHandle(remoteFileHandle);
                         localFile.Close();
                         return "1";
                     }
                     catch (Exception)
                     {
-                        CeCloseHandle(remotefilepe);
+                        CeCloseHandle(remoteFileHandle);
                         if (localFile != null)
                             localFile.Close();
                         return "0";

@@ -86,7 +86,7 @@ namespace Equipment_Manager
         int bytesread = 0;
         int byteswritten = 0;
         int filepos = 0;
-        string f = null;
+        string _recNumber = null;
         #endregion
 
         #region  声明一个结构体
@@ -202,11 +202,11 @@ namespace Equipment_Manager
         {
             get
             {
-             return   f;
+             return _recNumber;
             }
             set
             {
-                f = value;
+                _recNumber = value;
             }
         }
 
