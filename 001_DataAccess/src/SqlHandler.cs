@@ -38,9 +38,8 @@ namespace DataAccess
                 _da.Fill(ds);
                 return ds.Tables[0];
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string err = ex.Message;
                 return null;
             }
             finally
@@ -60,8 +59,7 @@ namespace DataAccess
                 _conn = new OleDbConnection(sqlconn);
                 _conn.Open();
                 _cmd = new OleDbCommand(sql, _conn);
-                int i = _cmd.ExecuteNonQuery();
-                return i;
+                return _cmd.ExecuteNonQuery();
             }
             catch
             {
@@ -87,8 +85,7 @@ namespace DataAccess
                     conn.Open();
                 
                 _cmd = new OleDbCommand(sql, conn);
-                int i = _cmd.ExecuteNonQuery();
-                return i;
+                return _cmd.ExecuteNonQuery();
             }
             catch
             {
@@ -115,8 +112,7 @@ namespace DataAccess
             try
             {
                 _conn.Open();
-                int r = _cmd.ExecuteNonQuery();
-                return r;
+                return _cmd.ExecuteNonQuery();
             }
             catch (Exception)
             {

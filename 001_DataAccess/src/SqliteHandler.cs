@@ -213,8 +213,7 @@ namespace DataAccess
                     {
                         cmd.Parameters.Add(commandParameters[i]);
                     }
-                    int r = cmd.ExecuteNonQuery();
-                    return r;
+                    return cmd.ExecuteNonQuery();
                 }
                 catch (Exception)
                 {

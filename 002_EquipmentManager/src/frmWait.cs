@@ -265,7 +265,7 @@ namespace Equipment_Manager
             RAPIINIT rapiinit = new RAPIINIT();
             // cbsize must hold the struct size before CeRapiInitEx is called.
             rapiinit.cbsize = Marshal.SizeOf(rapiinit);
-            uint hr = CeRapiInitEx(ref rapiinit);
+            CeRapiInitEx(ref rapiinit);
 
             ManualResetEvent evt = new ManualResetEvent(false);
             // The wait uses the event handle returned through the init struct. Closing evt in the
@@ -282,9 +282,8 @@ namespace Equipment_Manager
                 }
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
                 return false;
             }
             finally
@@ -357,10 +356,9 @@ namespace Equipment_Manager
                     //判断RemoteFileName所对应的文件是否已存在,如有,则先删除该文件
                     CE_FIND_DATA d = new CE_FIND_DATA();
                     int i = CeFindFirstFile(RemoteFileName, ref d);
-                    byte[] cc = new byte[1];
-                    // -1 means no file was found. An existing file is deleted first because
-                    // CREATE_NEW fails when the target already exists.
-                    if (i != -1)
+                    // INVALID_HANDLE_VALUE means no file was found. An existing file is deleted
+                    // first because CREATE_NEW fails when the target already exists.
+                    if (i != INVALID_HANDLE_VALUE)
                     {
                         CeDeleteFile(RemoteFileName);
                     }
@@ -389,10 +387,8 @@ namespace Equipment_Manager
                         //从localFileName本地文件读数据到buffer
                         bytesread = localFile.Read(buffer, filepos, buffer.Length);
 
-                        int iNum = 0;
                         while (bytesread > 0)
                         {
-                            iNum = iNum + 1;
                             // filepos totals the bytes sent. The first Read uses it as the buffer
                             // offset, which is why the finally block resets it to 0.
                             filepos += bytesread;

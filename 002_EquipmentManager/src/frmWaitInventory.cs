@@ -287,7 +287,7 @@ namespace Equipment_Manager
             rapiInit.cbsize = Marshal.SizeOf(rapiInit);
 
             //Execute InitEx and start initialization asynchronously
-            uint hr = CeRapiInitEx(ref rapiInit);
+            CeRapiInitEx(ref rapiInit);
 
             System.Threading.ManualResetEvent mre = new System.Threading.ManualResetEvent(false);//第二个是后面的状态的初值。
 
@@ -295,7 +295,7 @@ namespace Equipment_Manager
 
             try
             {
-                if (!mre.WaitOne((int)nTimeout, true))
+                if (!mre.WaitOne(nTimeout, true))
                 {
                     CeRapiUninit();
                     //Return False if initialization is timed out.
@@ -304,10 +304,8 @@ namespace Equipment_Manager
 
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                String Err = ex.Message;
-
                 return false;
             }
             finally
