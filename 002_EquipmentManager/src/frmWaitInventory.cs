@@ -15,9 +15,6 @@ namespace Equipment_Manager
     {
         #region  这个类是CE的API函数
         #region rapi.dll
-        /// <summary>
-        /// Summary description for frmWait.
-        /// </summary>
 
         // Create File access mode flags
         private const uint GENERIC_READ = (0x80000000);
@@ -34,34 +31,34 @@ namespace Equipment_Manager
         [DllImport("rapi.dll")]
         private static extern uint CeRapiInitEx(ref RAPIINIT pRapiInit);
 
-        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]			// Returns the result as a string in result.
+        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern int CeDeleteFile(string FileName);//删除路径
 
-        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] // Calls CeCloseHandle
+        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern int CeCloseHandle(IntPtr hObject);//关闭连接
 
         [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern int CeWriteFile(IntPtr hFile, byte[] lpBuffer, int nNumberOfbytesToWrite, ref int lpNumberOfbytesWritten, int lpOverlapped);
 
-        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, SetLastError = true)]        // Calls CeCreateFile
+        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, SetLastError = true)]
         internal static extern IntPtr CeCreateFile(string lpFileName, uint dwDesiredAccess, int dwShareMode, int lpSecurityAttributes, int dwCreationDisposition, int dwFlagsAndAttributes, int hTemplateFile);//既是连接，又是创建并获取路径
 
-        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] // Calls CeRapiInit
+        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern int CeRapiInit();//返回一个初始化好的连接
 
-        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, SetLastError = true)] // Calls CeFindFirstFile
+        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, SetLastError = true)]
         internal static extern int CeFindFirstFile(string lpFileName, byte[] lpFindFileData);//查找文件
 
-        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] // Calls CeFindFirstFile
+        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         public static extern int CeFindFirstFile(string lpFileName, ref CE_FIND_DATA lpFindFileData);
 
-        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] // Calls CeReadFile
+        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern int CeReadFile(int hFile, byte[] lpBuffer, int nNumberOfBytesToRead, out int lpNumberOfBytesRead, int lpOverlapped);//读文件
 
-        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] // Calls CeGetFileSize
+        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern int CeGetFileSize(int hFile, int lpOverlapped);//获取文件大小
 
-        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] // Calls CeRapiGetError
+        [System.Runtime.InteropServices.DllImport("rapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern int CeRapiGetError();//获取连接错误的代码
         #endregion
         #endregion
