@@ -94,7 +94,7 @@ namespace Equipment_Manager
         internal static extern int CeGetFileSize(int hFile, int lpOverlapped);
 
         const uint GENERIC_READ = 0x80000000;
-        const short CREATE_OPEN = 3;
+        const short OPEN_EXISTING = 3;
 
         [DllImport("rapi.dll", CharSet = CharSet.Unicode)]
         internal static extern int CeRapiGetError();
@@ -298,7 +298,7 @@ namespace Equipment_Manager
             {
                 IntPtr remoteFileHandle = IntPtr.Zero;
                 
-                remoteFileHandle = CeCreateFile(RemoteFileName, GENERIC_READ, 0, 0, CREATE_OPEN, FILE_ATTRIBUTE_NORMAL, 0);
+                remoteFileHandle = CeCreateFile(RemoteFileName, GENERIC_READ, 0, 0, OPEN_EXISTING, FILE_ATTRIBUTE_NORMAL, 0);
                 // The handle is compared as an int against -1, the invalid-handle value.
                 if ((int)remoteFileHandle == INVALID_HANDLE_VALUE)
                 {

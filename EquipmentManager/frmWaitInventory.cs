@@ -20,7 +20,7 @@ namespace Equipment_Manager
         private const uint GENERIC_READ = (0x80000000);
         private const uint GENERIC_WRITE = (0x40000000);
         private const short CREATE_NEW = 1;        // create new; error if exists
-        private const short CREATE_OPEN = 3;       // open existing; error if not
+        private const short OPEN_EXISTING = 3;     // open existing; error if not
         private const short FILE_ATTRIBUTE_NORMAL = 0x00000080;
         private const short INVALID_HANDLE_VALUE = -1;
 
@@ -318,8 +318,8 @@ namespace Equipment_Manager
             if (CeRapiInit() == 0)
             {
                 IntPtr RemoteFileHandle = IntPtr.Zero;
-                RemoteFileHandle = CeCreateFile(RemoteFileName, GENERIC_READ, 0, 0, CREATE_OPEN, FILE_ATTRIBUTE_NORMAL, 0);
-                // CREATE_OPEN has the value 3, so a missing remote file fails here instead of
+                RemoteFileHandle = CeCreateFile(RemoteFileName, GENERIC_READ, 0, 0, OPEN_EXISTING, FILE_ATTRIBUTE_NORMAL, 0);
+                // With OPEN_EXISTING, a missing remote file fails here instead of
                 // being created, and the method returns "-1" without touching the local file.
                 if ((int)RemoteFileHandle == INVALID_HANDLE_VALUE)
                 {
